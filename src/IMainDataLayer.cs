@@ -1,0 +1,7 @@
+namespace welrobex.Common.Data
+{
+    public partial interface IMainDataLayer
+    {
+
+    }
+}
