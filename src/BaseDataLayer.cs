@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using welrobex.Common.Classes;
 using WELROBEXLogging;
-using welrobex.Common.Data.DataAttributes;
+using static welrobex.Common.Data.DataAttributes;
 using System.Data.SQLite;
 using System.Text;
 using System.Reflection;
@@ -197,11 +196,11 @@ namespace welrobex.Common.Data
         /// </summary>
         /// <param name="type">Coded class type of object to return.</param>
         /// <param name="tableName">(Optional)</param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria">(Optional)</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>List of objects.</returns>
-        public List<object> GetObjectListJoin(Type type, string tableName, List<TableJoin> joins, string criteria, params DataParameter[] parameters)
+        public List<object> GetObjectListJoin(Type type, string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters)
         {
             if (string.IsNullOrEmpty(tableName))
                 tableName = getTableName(type);
@@ -389,11 +388,11 @@ namespace welrobex.Common.Data
         /// </summary>
         /// <typeparam name="T">Coded class type of object to return.</typeparam>
         /// <param name="tableName">(Optional)</param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria">(Optional)</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>List of type T.</returns>
-        public List<T> GetObjectListJoin<T>(string tableName, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public List<T> GetObjectListJoin<T>(string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             return GetObjectListJoin<T>(null, tableName, joins, criteria, parameters);
         }
@@ -401,11 +400,11 @@ namespace welrobex.Common.Data
         /// Returns a list of type T from the supplied criteria.
         /// </summary>
         /// <typeparam name="T">Coded class type of object to return.</typeparam>
-        /// <param name="joins">List of <see cref="TableJoin">TableJoin</see></param>
+        /// <param name="joins">List of <see cref="JoinParameters">JoinParameters</see></param>
         /// <param name="criteria">SQL where clause.</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>List of type T.</returns>
-        public List<T> GetObjectListJoin<T>(List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public List<T> GetObjectListJoin<T>(List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             return GetObjectListJoin<T>(null, string.Empty, joins, criteria, parameters);
         }
@@ -415,11 +414,11 @@ namespace welrobex.Common.Data
         /// <typeparam name="T">Coded class type of object to return.</typeparam>
         /// <param name="connection"><see cref="ConnectionShuttle">ConnectionShuttle</see> (Optional)</param>
         /// <param name="tableName">(Optional)</param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria">(Optional)</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>List of type T.</returns>
-        public List<T> GetObjectListJoin<T>(ConnectionShuttle connection, string tableName, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public List<T> GetObjectListJoin<T>(ConnectionShuttle connection, string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             // The table name defaults here before the join, selections and where clause are built,
             // so all three use the same table.
@@ -433,11 +432,11 @@ namespace welrobex.Common.Data
         /// </summary>
         /// <typeparam name="T">Coded class type of object to return.</typeparam>
         /// <param name="connection"><see cref="ConnectionShuttle">ConnectionShuttle</see></param>
-        /// <param name="joins">List of <see cref="TableJoin">TableJoin</see></param>
+        /// <param name="joins">List of <see cref="JoinParameters">JoinParameters</see></param>
         /// <param name="criteria">SQL where clause.</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>List of type T.</returns>
-        public List<T> GetObjectListJoin<T>(ConnectionShuttle connection, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public List<T> GetObjectListJoin<T>(ConnectionShuttle connection, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             return GetObjectListJoin<T>(connection, string.Empty, joins, criteria, parameters);
         }
@@ -687,11 +686,11 @@ namespace welrobex.Common.Data
         /// </summary>
         /// <typeparam name="T">Coded class type of object to return.</typeparam>
         /// <param name="tableName"></param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria"></param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>A type of T.</returns>
-        public T GetObjectJoin<T>(string tableName, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public T GetObjectJoin<T>(string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             return GetObjectJoin<T>(null, tableName, joins, criteria, parameters);
         }
@@ -699,11 +698,11 @@ namespace welrobex.Common.Data
         /// Returns an object of type T.
         /// </summary>
         /// <typeparam name="T">Coded class type of object to return.</typeparam>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria">(Optional)</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>A type of T</returns>
-        public T GetObjectJoin<T>(List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public T GetObjectJoin<T>(List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             return GetObjectJoin<T>(null, string.Empty, joins, criteria, parameters);
         }
@@ -713,11 +712,11 @@ namespace welrobex.Common.Data
         /// <typeparam name="T">Coded class type of object to return.</typeparam>
         /// <param name="connection"><see cref="ConnectionShuttle">ConnectionShuttle</see></param>
         /// <param name="tableName"></param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria"></param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>A type of T.</returns>
-        public T GetObjectJoin<T>(ConnectionShuttle connection, string tableName, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public T GetObjectJoin<T>(ConnectionShuttle connection, string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             if (string.IsNullOrEmpty(tableName))
                 tableName = getTableName<T>();
@@ -737,11 +736,11 @@ namespace welrobex.Common.Data
         /// </summary>
         /// <typeparam name="T">Coded class type of object to return.</typeparam>
         /// <param name="connection"><see cref="ConnectionShuttle">ConnectionShuttle</see></param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria"></param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>A type of T.</returns>
-        public T GetObjectJoin<T>(ConnectionShuttle connection, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public T GetObjectJoin<T>(ConnectionShuttle connection, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             return GetObjectJoin<T>(connection, string.Empty, joins, criteria, parameters);
         }
@@ -854,11 +853,11 @@ namespace welrobex.Common.Data
         /// </summary>
         /// <typeparam name="T">Coded class type of object to return count of.</typeparam>
         /// <param name="tableName"></param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria">(Optional)</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns></returns>
-        public int GetCountJoin<T>(string tableName, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public int GetCountJoin<T>(string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             return GetCountJoin<T>(null, tableName, joins, criteria, parameters);
         }
@@ -881,11 +880,11 @@ namespace welrobex.Common.Data
         /// <typeparam name="T">Coded class type of object to return count of.</typeparam>
         /// <param name="connection"><see cref="ConnectionShuttle">ConnectionShuttle</see></param>
         /// <param name="tableName"></param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria">(Optional)</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns></returns>
-        public int GetCountJoin<T>(ConnectionShuttle connection, string tableName, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public int GetCountJoin<T>(ConnectionShuttle connection, string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             // tableName is used as given, not defaulted from T, so it must be supplied. For
             // example, "SELECT count(*) FROM Person WHERE `Age` = @Age".
@@ -925,11 +924,11 @@ namespace welrobex.Common.Data
         /// <typeparam name="T">Coded class type of objects to return list of.</typeparam>
         /// <param name="amountOfRows">Amount of items to return in the list.</param>
         /// <param name="tableName"></param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria">(Optional)</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>List of type T.</returns>
-        public List<T> GetTopJoin<T>(int amountOfRows, string tableName, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public List<T> GetTopJoin<T>(int amountOfRows, string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             return GetTopJoin<T>(null, amountOfRows, tableName, joins, criteria, parameters);
         }
@@ -955,11 +954,11 @@ namespace welrobex.Common.Data
         /// <param name="connection"><see cref="ConnectionShuttle">ConnectionShuttle</see></param>
         /// <param name="amountOfRows">Amount of items to return in the list.</param>
         /// <param name="tableName"></param>
-        /// <param name="joins">(Optional) List of <see cref="TableJoin">TableJoin</see>.</param>
+        /// <param name="joins">(Optional) List of <see cref="JoinParameters">JoinParameters</see>.</param>
         /// <param name="criteria">(Optional)</param>
         /// <param name="parameters">(Optional) <see cref="DataParameter">DataParameter</see></param>
         /// <returns>List of type T.</returns>
-        public List<T> GetTopJoin<T>(ConnectionShuttle connection, int amountOfRows, string tableName, List<TableJoin> joins, string criteria, params DataParameter[] parameters) where T : class, new()
+        public List<T> GetTopJoin<T>(ConnectionShuttle connection, int amountOfRows, string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
             if (string.IsNullOrEmpty(tableName))
                 tableName = getTableName<T>();
@@ -2216,18 +2215,18 @@ namespace welrobex.Common.Data
             else
                 throw new DataException("No table name was available specified/discoverable from object to save.");
         }
-        protected string buildJoin(string tableName, List<TableJoin> joins)
+        protected string buildJoin(string tableName, List<JoinParameters> joins)
         {
             string Result = tableName;
 
             if (joins != null)
             {
-                foreach (TableJoin Join in joins)
+                foreach (JoinParameters Join in joins)
                 {
-                    // Each join statement is appended with no separator, so a TableJoin's text
+                    // Each join statement is appended with no separator, so a JoinParameters's text
                     // must begin with its own space. For example, "Person" plus " JOIN Address ON
                     // ..." gives "Person JOIN Address ON ...".
-                    Result += Join.JoinStatment;
+                    Result += Join.JoinStatement;
                 }
             }
 

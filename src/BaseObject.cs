@@ -50,7 +50,7 @@ namespace welrobex.Common.Data
                     }
                     // The new id from the insert is written back into the key field, so a second
                     // Save on the same object updates instead of inserting again.
-                    int newId = DataLayer.GetDataLayer.InsertObject(connection ,transaction, this);
+                    var newId = DataLayer.GetDataLayer.InsertObject(connection ,transaction, this);
                     return (T) DataLayer.GetDataLayer.SaveKeyFields<T>(newId, this);
                 }
                 

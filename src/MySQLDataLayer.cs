@@ -1,6 +1,5 @@
 using System.Linq;
 using MySql.Data.MySqlClient;
-using welrobex.Common.Classes;
 
 namespace welrobex.Common.Data
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Data.SQLite;
 
-using welrobex.Common.Classes;
 
 namespace welrobex.Common.Data
 {
