@@ -1607,7 +1607,7 @@ namespace welrobex.Common.Data
         {
             Type type = sourceObject.GetType();
             MemberInfo[] objectMembers = sourceObject.GetType().GetMembers();
-            string sqlQuery = "UPDATE {0} SET {1} WHERE {2}";
+            string sqlQuery = "UPDATE {0} SET {1} WHERE {2};";
             object dataValue = null;
             string dataValue2 = "";
             StringBuilder sb1 = new StringBuilder();
