@@ -65,7 +65,12 @@ namespace welrobex.Common.Data.Tests
             session.DataLayer.UpdateObject(ada);
             Assert.Equal("Ada L", Data.GetObject<Person>(1).Name);
 
-            Assert.Null(Assert.Single(Data.GetObjectListFromSQL<ContextRow>(SQLQuery: "SELECT @dataLayerContextInfo AS Name;")).Name);
+            // The context is cleared again on the connection it was set on.
+            using (ConnectionShuttle shuttle = Data.GetConnection("session"))
+            {
+                Assert.Single(session.DataLayer.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT @dataLayerContextInfo AS Name;"));
+                Assert.Null(Assert.Single(Data.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT @dataLayerContextInfo AS Name;")).Name);
+            }
         }
 
         [Fact]

@@ -25,7 +25,12 @@ namespace welrobex.Common.Data.Tests
             session.DataLayer.UpdateObject(ada);
             Assert.Equal("Ada L", Data.GetObject<Person>(1).Name);
 
-            Assert.ThrowsAny<Exception>(() => Data.GetObjectListFromSQL<ContextRow>(SQLQuery: "SELECT Name FROM CONTEXT;"));
+            // The context is cleared again on the connection it was set on.
+            using (ConnectionShuttle shuttle = Data.GetConnection("session"))
+            {
+                Assert.Single(session.DataLayer.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT Name FROM CONTEXT;"));
+                Assert.ThrowsAny<Exception>(() => Data.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT Name FROM CONTEXT;"));
+            }
         }
 
         [Fact]

@@ -41,6 +41,10 @@ namespace welrobex.Common.Data.Tests
 
             PersonTeam blue = Data.GetObjectJoin<PersonTeam>(joins: Seed.TeamJoin(), parameters: new DataParameter("Name", "Blues", "Team"));
             Assert.Equal("Alan", blue.Name);
+
+            // A join's criteria narrows what the LEFT join matches, not which rows come back.
+            var redsOnly = new List<JoinParameters> { new JoinParameters("Person", "TeamId", "Team", "Id", JoinParameters.JoinType.LEFT, "AND [Team].[Name] = 'Reds'") };
+            Assert.Equal(new[] { "Reds", null, "Reds", null }, Data.GetObjectListJoin<PersonTeam>(joins: redsOnly).Select(r => r.TeamName));
         }
 
         [Fact]

@@ -81,5 +81,34 @@ namespace welrobex.Common.Data.Tests
             Assert.Null(Data.GetObject<Person>(5));
             Assert.Equal(4, Data.GetCount<Person>());
         }
+
+        [Fact]
+        public void BaseObject_WithSeveralKeys_SavesThroughSaveObject()
+        {
+            var membership = new Membership { PersonId = 1, TeamId = 2, Role = "guest" };
+            membership.Save();
+            membership.Role = "captain";
+            membership.Save();
+
+            Membership saved = Assert.Single(Data.GetObjectList<Membership>());
+            Assert.Equal("captain", saved.Role);
+            Assert.Equal(2, saved.TeamId);
+        }
+
+        [Fact]
+        public void Transactions_ACallersIsLeftToTheCaller_AndAFailedOwnOneIsRolledBack()
+        {
+            using (ConnectionShuttle shuttle = Data.GetConnection("caller"))
+            {
+                IDbTransaction transaction = shuttle.Connection.BeginTransaction();
+                Data.SaveObjectList(new List<Person> { new Person { Name = "Barbara" } }, shuttle, transaction);
+                Data.UpdateObject(new Person { Id = 1, Name = "Ada L" }, shuttle, transaction);
+                transaction.Rollback();
+            }
+            Assert.Equal(new[] { "Ada", "Alan", "Grace", "Linus" }, Data.GetObjectList<Person>().Select(p => p.Name));
+
+            Assert.ThrowsAny<Exception>(() => Data.ExecuteRawQuery("INSERT INTO Team (Id, Name) VALUES (3, 'Greens'); INSERT INTO Team (Id, Name) VALUES (1, 'Reds again');"));
+            Assert.Equal(2, Data.GetCount<Team>());
+        }
     }
 }

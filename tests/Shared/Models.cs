@@ -63,6 +63,22 @@ namespace welrobex.Common.Data.Tests
         public string Value { get; set; }
     }
 
+    /// <summary>A row keyed by two writable columns.</summary>
+    [TableMapping("Membership")]
+    public class Membership : BaseObject<Membership>
+    {
+        [TableUniqueKey]
+        [DataMapping("PersonId")]
+        public long PersonId { get; set; }
+
+        [TableUniqueKey]
+        [DataMapping("TeamId")]
+        public long TeamId { get; set; }
+
+        [DataMapping("Role")]
+        public string Role { get; set; }
+    }
+
     [TableMapping("Person")]
     public class KeylessPerson : BaseObject<KeylessPerson>
     {
