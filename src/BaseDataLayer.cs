@@ -2067,8 +2067,8 @@ namespace welrobex.Common.Data
             string sqlToExecute = "Delete from " + tableName;
             sqlToExecute += buildWhere(tableName, string.Empty, parameters.ToArray());
 
-            // Unlike the other delete overloads, no SELECT 1 is appended here, so the scalar
-            // result comes from the DELETE statement alone.
+            // As in the other delete overloads, the appended SELECT 1 supplies the scalar.
+            sqlToExecute += "; SELECT 1;";
             return DataProvider.Get.ExecuteScalarOld(connection, transaction, sqlToExecute, parameters.ToArray()) > 0;
         }
         #endregion

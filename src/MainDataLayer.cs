@@ -1972,7 +1972,7 @@ namespace welrobex.Common.Data
                 parameters.Add(new DataParameter(keyField.FieldName, keyField.Value, DataParameter.ParamDirection.Input));
             }
 
-            deleteSQL += BuildWhere(tableName, string.Empty, parameters.ToArray()) + ";";
+            deleteSQL += BuildWhere(tableName, string.Empty, parameters.ToArray()) + "; SELECT 1;";
 
             if (Context != null)
             {

@@ -23,7 +23,7 @@ namespace welrobex.Common.Data.Tests
             Data.UpdateObject(read);
             Assert.Equal("Edsger D", Data.GetObject<Person>(5).Name);
 
-            Data.DeleteObject(read);
+            Assert.True(Data.DeleteObject(read));
             Assert.Null(Data.GetObject<Person>(5));
             Assert.Equal(4, Data.GetCount<Person>());
         }
@@ -97,7 +97,7 @@ namespace welrobex.Common.Data.Tests
             Assert.True(old.ArchiveObject(old.GetObject<Person>(1)));
             Assert.True(old.GetObject<Person>(1).Archived);
 
-            old.DeleteObject(old.GetObject<Person>(4));
+            Assert.True(old.DeleteObject(old.GetObject<Person>(4)));
             Assert.Null(old.GetObject<Person>(4));
         }
     }

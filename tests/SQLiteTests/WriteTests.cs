@@ -41,7 +41,7 @@ namespace welrobex.Common.Data.Tests
         [Fact]
         public void Delete_ByObject_ByCriteria_ByParameters_AndByType()
         {
-            Data.DeleteObject(Data.GetObject<Person>(1));
+            Assert.True(Data.DeleteObject(Data.GetObject<Person>(1)));
             Assert.Null(Data.GetObject<Person>(1));
 
             Assert.True(Data.DeleteObject<Person>(criteria: "WHERE [Person].[Name] = @Name", parameters: new DataParameter("Name", "Alan")));
