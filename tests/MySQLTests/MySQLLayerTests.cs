@@ -55,22 +55,8 @@ namespace welrobex.Common.Data.Tests
         [Fact]
         public void Session_RunsItsCallsWithTheContextSql()
         {
-            var session = new DataLayerSession("audit-7");
-
-            ContextRow context = Assert.Single(session.DataLayer.GetObjectListFromSQL<ContextRow>(SQLQuery: "SELECT @dataLayerContextInfo AS Name;"));
-            Assert.Equal("audit-7", context.Name);
-
-            Person ada = session.DataLayer.GetObject<Person>(1);
-            ada.Name = "Ada L";
-            session.DataLayer.UpdateObject(ada);
-            Assert.Equal("Ada L", Data.GetObject<Person>(1).Name);
-
-            // The context is cleared again on the connection it was set on.
-            using (ConnectionShuttle shuttle = Data.GetConnection("session"))
-            {
-                Assert.Single(session.DataLayer.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT @dataLayerContextInfo AS Name;"));
-                Assert.Null(Assert.Single(Data.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT @dataLayerContextInfo AS Name;")).Name);
-            }
+            SessionCheck.RunsWithItsContext("SELECT @dataLayerContextInfo AS Name;",
+                shuttle => Assert.Null(Assert.Single(Data.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT @dataLayerContextInfo AS Name;")).Name));
         }
 
         [Fact]

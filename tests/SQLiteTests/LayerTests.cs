@@ -14,23 +14,8 @@ namespace welrobex.Common.Data.Tests
         [Fact]
         public void Session_RunsItsCallsWithTheContextSql()
         {
-            var session = new DataLayerSession("audit-7");
-            Assert.NotSame(DataLayer.GetDataLayer, session.DataLayer);
-
-            ContextRow context = Assert.Single(session.DataLayer.GetObjectListFromSQL<ContextRow>(SQLQuery: "SELECT Name FROM CONTEXT;"));
-            Assert.Equal("audit-7", context.Name);
-
-            Person ada = session.DataLayer.GetObject<Person>(1);
-            ada.Name = "Ada L";
-            session.DataLayer.UpdateObject(ada);
-            Assert.Equal("Ada L", Data.GetObject<Person>(1).Name);
-
-            // The context is cleared again on the connection it was set on.
-            using (ConnectionShuttle shuttle = Data.GetConnection("session"))
-            {
-                Assert.Single(session.DataLayer.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT Name FROM CONTEXT;"));
-                Assert.ThrowsAny<Exception>(() => Data.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT Name FROM CONTEXT;"));
-            }
+            SessionCheck.RunsWithItsContext("SELECT Name FROM CONTEXT;",
+                shuttle => Assert.ThrowsAny<Exception>(() => Data.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT Name FROM CONTEXT;")));
         }
 
         [Fact]
