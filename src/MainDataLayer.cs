@@ -415,7 +415,7 @@ namespace welrobex.Common.Data
             params DataParameter[] parameters) where T : class, new()
         {
             return GetObjectListFromSQL<T>(connection,
-                string.Format(StandardPagingSQL, tables, selections, where, orderby, recCount, offset),
+                string.Format(StandardPagingSQL, tables, selections, where, orderby, recCount, offset) + ";",
                 filterParam,
                 parameters);
         }
@@ -1104,7 +1104,7 @@ namespace welrobex.Common.Data
             // criteria.
             if (string.IsNullOrEmpty(tableName))
                 tableName = GetTableName<T>();
-            var sql = string.Format(StandardTopSQL, BuildJoin(tableName, joins), BuildSelections<T>(tableName), BuildWhere(tableName, criteria, parameters), amountOfRows.ToString());
+            var sql = string.Format(StandardTopSQL, BuildJoin(tableName, joins), BuildSelections<T>(tableName), BuildWhere(tableName, criteria, parameters), amountOfRows.ToString()) + ";";
             return GetObjectListFromSQL<T>(connection, sql, filterParam, parameters);
         }
 
@@ -1596,10 +1596,8 @@ namespace welrobex.Common.Data
                 return keyFields;
             }
             
-            // Only in this branch is the statement run without the ContextSQL prefix and
-            // ContextSQLClear suffix.
             return new List<KeyFieldProperty>{
-                new KeyFieldProperty(keyFields[0].FieldName, DataProvider.Get.ExecuteScalar(connection, transaction, whereClause, parameters.ToArray()), false) 
+                new KeyFieldProperty(keyFields[0].FieldName, DataProvider.Get.ExecuteScalar(connection, transaction, ContextSQL(filterParam) + whereClause + ContextSQLClear(filterParam), parameters.ToArray()), false) 
             };               
         }
 

@@ -57,6 +57,10 @@ namespace welrobex.Common.Data.Tests
         {
             SessionCheck.RunsWithItsContext("SELECT @dataLayerContextInfo AS Name;",
                 shuttle => Assert.Null(Assert.Single(Data.GetObjectListFromSQL<ContextRow>(shuttle, "SELECT @dataLayerContextInfo AS Name;")).Name));
+
+            Data.ExecuteRawQuery("ALTER TABLE Person ADD Who VARCHAR(50); CREATE TRIGGER PersonWho BEFORE INSERT ON Person FOR EACH ROW SET NEW.Who = @dataLayerContextInfo;");
+            new DataLayerSession("user-42").DataLayer.InsertObject(objectToSave: new Person { Name = "Edsger" });
+            Assert.Equal("user-42", Assert.Single(Data.GetObjectListFromSQL<ContextRow>(SQLQuery: "SELECT Who AS Name FROM Person WHERE Name = 'Edsger';")).Name);
         }
 
         [Fact]

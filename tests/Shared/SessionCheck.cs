@@ -23,6 +23,9 @@ namespace welrobex.Common.Data.Tests
             session.DataLayer.UpdateObject(ada);
             Assert.Equal("Ada L", DataLayer.GetDataLayer.GetObject<Person>(1).Name);
 
+            Assert.Equal("Linus", Assert.Single(session.DataLayer.GetTop<Person>(1, null, "ORDER BY Name DESC")).Name);
+            Assert.Equal(new[] { "Ada L", "Alan" }, session.DataLayer.GetPagingObjectList<Person>("Name", "2", "0").ConvertAll(p => p.Name));
+
             using (ConnectionShuttle shuttle = DataLayer.GetDataLayer.GetConnection("session"))
             {
                 Assert.Single(session.DataLayer.GetObjectListFromSQL<ContextRow>(shuttle, readContext));
