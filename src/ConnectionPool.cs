@@ -70,10 +70,7 @@ namespace welrobex.Common.Data
                 new Thread(normalize).Start();
                 lock (freeConnections)
                 {
-                    // TimeSpan.Seconds is only the seconds part, 0 to 59, not the whole span. With
-                    // the default idle limit of 60 every free connection passes this test; 61
-                    // seconds counts as 1.
-                    connection = freeConnections.FirstOrDefault(x => (DateTime.UtcNow - x.LastUse).Seconds < connectionIdleTimeOut);
+                    connection = freeConnections.FirstOrDefault(x => (DateTime.UtcNow - x.LastUse).TotalSeconds < connectionIdleTimeOut);
                     freeConnections.Remove(connection);
                 }
 
@@ -85,7 +82,7 @@ namespace welrobex.Common.Data
                     Thread.Sleep(connectionTimeOut);
                     lock (freeConnections)
                     {
-                        connection = freeConnections.FirstOrDefault(x => (DateTime.UtcNow - x.LastUse).Seconds < connectionIdleTimeOut);
+                        connection = freeConnections.FirstOrDefault(x => (DateTime.UtcNow - x.LastUse).TotalSeconds < connectionIdleTimeOut);
                         freeConnections.Remove(connection);
                     }
                     current++;
@@ -221,10 +218,10 @@ namespace welrobex.Common.Data
                 {
                     // Disposing removes the connection from freeConnections. The list is taken
                     // first so the set is not changed while it is being walked.
-                    if (freeConnections.Any(x => (DateTime.UtcNow - x.LastUse).Seconds > connectionIdleTimeOut))
+                    if (freeConnections.Any(x => (DateTime.UtcNow - x.LastUse).TotalSeconds > connectionIdleTimeOut))
                     {
                         var connections =
-                            freeConnections.Where(x => (DateTime.UtcNow - x.LastUse).Seconds > connectionIdleTimeOut)
+                            freeConnections.Where(x => (DateTime.UtcNow - x.LastUse).TotalSeconds > connectionIdleTimeOut)
                                 .ToList();
                         foreach (PoolConnection connection in connections)
                         {

@@ -2806,7 +2806,10 @@ namespace welrobex.Common.Data
                     throw new Exception("Invalid DateTime (" + bogusParamName + ") passed to stored procedure");
                 }
             }
-            cs.Dispose();
+            finally
+            {
+                cs.Dispose();
+            }
             return null;           
         }
         #endregion

@@ -22,6 +22,7 @@ namespace welrobex.Common.Data
         {
             poolRef = pool;
             connection = DataProvider.Get.GetConnection(poolRef.ConnectionString); 
+            _lastUse = DateTime.UtcNow;
         }
         public ConnectionState State
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using welrobex.Common.Data;
 using Xunit;
@@ -50,6 +51,22 @@ namespace welrobex.Common.Data.Tests
             Assert.Equal(new[] { "Ada", "Grace" }, reds.Select(p => p.Name));
 
             Assert.Equal("Alan", Data.GetUsingStoredProcedure<Person>("PeopleByTeam", new DataParameter("team", 2L)).Name);
+
+            string connectionString = ConfigurationManager.ConnectionStrings["databaseConnection"].ConnectionString;
+            DataLayer.ConnectionDetails = new ConnectionDetails(connectionString, DataBaseType.MySql, 2, 1, 2, 2, 10, 60, true);
+            try
+            {
+                for (int call = 0; call < 3; call++)
+                {
+                    Assert.Equal(5, Convert.ToInt32(Assert.Single(Data.ExecuteStoredProcedure("AddNumbers",
+                        new DataParameter("a", 2), new DataParameter("b", 3), new DataParameter("total", null, DataParameter.ParamDirection.Output))).Value));
+                }
+                Assert.Contains("Used:000", Data.PoolStatus);
+            }
+            finally
+            {
+                DataLayer.ConnectionDetails = new ConnectionDetails(connectionString, DataBaseType.MySql);
+            }
         }
 
         [Fact]

@@ -40,6 +40,13 @@ namespace welrobex.Common.Data.Tests
                     Assert.Equal(1, pooled.PoolFreeSize);
                 }
                 Assert.Equal("Retaining 002 Connections, Used:000, Free:002.", pooled.PoolStatus);
+
+                // A new connection counts as just used, whatever second the clock shows.
+                DataLayer.ConnectionDetails = new ConnectionDetails(TestDatabase, DataBaseType.SQLite, 2, 1, 2, 2, 10, 5, true);
+                using (ConnectionShuttle fresh = DataLayer.GetDataLayer.GetConnection("fresh"))
+                {
+                    Assert.Equal(4, DataLayer.GetDataLayer.GetObjectList<Person>(fresh).Count);
+                }
             }
             finally
             {
