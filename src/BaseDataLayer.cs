@@ -72,12 +72,12 @@ namespace welrobex.Common.Data
             {
                 string conCatList = "";
 
-                foreach (string conCat in ConCatUs)
+                for (int i = 0; i < ConCatUs.Length; i++)
                 {
-                    conCatList += conCat;
-                    // A separator is added after every item that does not equal the last item. For
-                    // example, ConCat("a", "' '", "b") gives "CONCAT(a, ' ', b)".
-                    if (ConCatUs.Last() != conCat)
+                    conCatList += ConCatUs[i];
+                    // A separator is added after every item but the last. For example,
+                    // ConCat("a", "' '", "b") gives "CONCAT(a, ' ', b)".
+                    if (i < ConCatUs.Length - 1)
                     {
                         conCatList += ", ";
                     }
@@ -886,8 +886,10 @@ namespace welrobex.Common.Data
         /// <returns></returns>
         public int GetCountJoin<T>(ConnectionShuttle connection, string tableName, List<JoinParameters> joins, string criteria, params DataParameter[] parameters) where T : class, new()
         {
-            // tableName is used as given, not defaulted from T, so it must be supplied. For
-            // example, "SELECT count(*) FROM Person WHERE `Age` = @Age".
+            if (string.IsNullOrEmpty(tableName))
+                tableName = getTableName<T>();
+
+            // For example, "SELECT count(*) FROM Person WHERE `Age` = @Age".
             string SqlQuery = string.Format(getSQL_count, buildJoin(tableName, joins), "*", buildWhere(tableName, criteria, parameters));
 
             try
@@ -2004,8 +2006,7 @@ namespace welrobex.Common.Data
 
         public bool DeleteObject(object objectToDelete)
         {
-            // Passing null as the params array, rather than an empty one, is what makes the full
-            // overload fall back to the object's key field.
+            // With no parameters, the full overload falls back to the object's key field.
             return DeleteObject(null, null, objectToDelete, string.Empty, null);
         }
         public bool DeleteObject(string tableName, params DataParameter[] parameters)
@@ -2055,7 +2056,7 @@ namespace welrobex.Common.Data
                 // When no parameters are passed, the delete is keyed on the object's unique key
                 // field and its current value. For example, an Id of 7 gives " WHERE `Id` = @Id"
                 // with @Id = 7.
-                if (parameters == null)
+                if (parameters == null || parameters.Length == 0)
                 {
                     KeyFieldProperty kfp = GetKeyFieldProperties(objectToDelete);
                     // GetKeyFieldProperties throws when the type has no TableUniqueKey member, so

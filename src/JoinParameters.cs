@@ -67,20 +67,21 @@ namespace welrobex.Common.Data
 
         /// <summary>
         /// Example: LEFT, Orders.CustomerId = Customers.Id gives " LEFT JOIN [Orders] ON
-        /// [Orders].[CustomerId] = [Customers].[Id]", with quoting taken from GetFieldName. Alias
-        /// is applied only when Criteria is non-empty, and is placed after it.
+        /// [Orders].[CustomerId] = [Customers].[Id]", with quoting taken from GetFieldName. An Alias
+        /// names the joined table ("JOIN [Orders] AS [o] ON [o].[CustomerId] = ..."), and Criteria
+        /// follows the ON condition.
         /// </summary>
         public string JoinStatement
         {
             get
             {
-                if (string.IsNullOrEmpty(Criteria))
+                if (string.IsNullOrEmpty(Criteria) && string.IsNullOrEmpty(Alias))
                     return string.Format(" {0} JOIN {1} ON {1}.{2} = {3}.{4}", JoinMethod.ToString(), MainDataLayer.GetFieldName(JoinTableName), MainDataLayer.GetFieldName(JoinTableFK), MainDataLayer.GetFieldName(TableName), MainDataLayer.GetFieldName(TableFK));
                 else if (string.IsNullOrEmpty(Alias))
                     return string.Format(" {0} JOIN {1} ON {1}.{2} = {3}.{4} {5}", JoinMethod.ToString(), MainDataLayer.GetFieldName(JoinTableName), MainDataLayer.GetFieldName(JoinTableFK), MainDataLayer.GetFieldName(TableName), MainDataLayer.GetFieldName(TableFK), Criteria);
                 // Criteria is placed as raw SQL after the ON condition, so it must be valid SQL
                 // text at that point.
-                return string.Format(" {0} JOIN {1} ON {1}.{2} = {3}.{4} {5} AS {6}", JoinMethod.ToString(), MainDataLayer.GetFieldName(JoinTableName), MainDataLayer.GetFieldName(JoinTableFK), MainDataLayer.GetFieldName(TableName), MainDataLayer.GetFieldName(TableFK), Criteria, MainDataLayer.GetFieldName(Alias));
+                return string.Format(" {0} JOIN {1} AS {6} ON {6}.{2} = {3}.{4} {5}", JoinMethod.ToString(), MainDataLayer.GetFieldName(JoinTableName), MainDataLayer.GetFieldName(JoinTableFK), MainDataLayer.GetFieldName(TableName), MainDataLayer.GetFieldName(TableFK), Criteria, MainDataLayer.GetFieldName(Alias));
             }
         }
 

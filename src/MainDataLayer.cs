@@ -1041,7 +1041,7 @@ namespace welrobex.Common.Data
             // This overload does not add the context SQL or the dataLayerContext parameter, and it
             // returns 0 on any failure.
             var tableName = GetTableName(type);
-            string sql = string.Format(StandardCountSQL, tableName, "*", BuildWhere(tableName, criteria, parameters));
+            string sql = string.Format(StandardCountSQL, GetFieldName(tableName), "*", BuildWhere(tableName, criteria, parameters));
 
             try
             {

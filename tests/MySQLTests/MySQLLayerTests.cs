@@ -104,8 +104,11 @@ namespace welrobex.Common.Data.Tests
             Assert.True(old.ArchiveObject(old.GetObject<Person>(1)));
             Assert.True(old.GetObject<Person>(1).Archived);
 
-            Assert.True(old.DeleteObject(old.GetObject<Person>(4)));
+            Assert.True(old.DeleteObject(old.GetObject<Person>(4), "Person"));
             Assert.Null(old.GetObject<Person>(4));
+            Assert.Equal(5, old.GetCount<Person>(null, null));
+
+            Assert.Equal("CONCAT('*', Name, '*')", old.ConCat("'*'", "Name", "'*'"));
         }
     }
 }

@@ -45,6 +45,11 @@ namespace welrobex.Common.Data.Tests
             // A join's criteria narrows what the LEFT join matches, not which rows come back.
             var redsOnly = new List<JoinParameters> { new JoinParameters("Person", "TeamId", "Team", "Id", JoinParameters.JoinType.LEFT, "AND [Team].[Name] = 'Reds'") };
             Assert.Equal(new[] { "Reds", null, "Reds", null }, Data.GetObjectListJoin<PersonTeam>(joins: redsOnly).Select(r => r.TeamName));
+
+            var aliased = new List<JoinParameters> { new JoinParameters("Person", "TeamId", "Team", "Id", "t", JoinParameters.JoinType.LEFT) };
+            Assert.Equal(new[] { "Reds", "Blues", "Reds", null }, Data.GetObjectListJoin<PersonAliasTeam>(joins: aliased).Select(r => r.TeamName));
+            var aliasedRedsOnly = new List<JoinParameters> { new JoinParameters("Person", "TeamId", "Team", "Id", "t", JoinParameters.JoinType.LEFT, "AND [t].[Name] = 'Reds'") };
+            Assert.Equal(new[] { "Reds", null, "Reds", null }, Data.GetObjectListJoin<PersonAliasTeam>(joins: aliasedRedsOnly).Select(r => r.TeamName));
         }
 
         [Fact]
@@ -63,6 +68,9 @@ namespace welrobex.Common.Data.Tests
             Assert.Equal(4, Data.GetCount<Person>());
             Assert.Equal(2, Data.GetCountJoin<Person>(null, Seed.TeamJoin(), parameters: new DataParameter("Name", "Reds", "Team")));
             Assert.Equal(1, Data.GetCount(typeof(Person), null, null, new DataParameter("Name", "Ada")));
+
+            Data.ExecuteRawQuery("DROP TABLE IF EXISTS [Order]; CREATE TABLE [Order] (Id INTEGER PRIMARY KEY); INSERT INTO [Order] (Id) VALUES (1), (2);");
+            Assert.Equal(2, Data.GetCount(typeof(Order)));
         }
 
         [Fact]

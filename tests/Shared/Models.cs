@@ -51,6 +51,26 @@ namespace welrobex.Common.Data.Tests
         public string TeamName { get; set; }
     }
 
+    /// <summary>A person read with the name of its team, joined under the alias t.</summary>
+    [TableMapping("Person")]
+    public class PersonAliasTeam
+    {
+        [DataMapping("Name")]
+        public string Name { get; set; }
+
+        [DataMapping("Name", TableName: "t", AliasName: "TeamName")]
+        public string TeamName { get; set; }
+    }
+
+    /// <summary>Mapped to a table whose name is a keyword, so it must be quoted.</summary>
+    [TableMapping("Order")]
+    public class Order
+    {
+        [TableUniqueKey]
+        [DataMapping("Id")]
+        public long Id { get; set; }
+    }
+
     /// <summary>A row keyed by a writable code, so a second insert of the same code fails.</summary>
     [TableMapping("Setting")]
     public class Setting
