@@ -70,18 +70,9 @@ namespace welrobex.Common.Data
 
             public string ConCat(params string[] ConCatUs)
             {
-                string conCatList = "";
-
-                for (int i = 0; i < ConCatUs.Length; i++)
-                {
-                    conCatList += ConCatUs[i];
-                    // A separator is added after every item but the last. For example,
-                    // ConCat("a", "' '", "b") gives "CONCAT(a, ' ', b)".
-                    if (i < ConCatUs.Length - 1)
-                    {
-                        conCatList += ", ";
-                    }
-                }
+                // A separator is added after every item but the last. For example,
+                // ConCat("a", "' '", "b") gives "CONCAT(a, ' ', b)".
+                string conCatList = string.Join(", ", ConCatUs);
 
                 return string.Format("CONCAT({0})", conCatList);
             }
