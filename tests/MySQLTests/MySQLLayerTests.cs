@@ -43,9 +43,13 @@ namespace welrobex.Common.Data.Tests
         [Fact]
         public void StoredProcedures_ReturnOutputs_Rows_AndOneObject()
         {
-            List<DataParameter> outputs = Data.ExecuteStoredProcedure("AddNumbers",
-                new DataParameter("a", 2), new DataParameter("b", 3), new DataParameter("total", null, DataParameter.ParamDirection.Output));
-            Assert.Equal(5, Convert.ToInt32(Assert.Single(outputs).Value));
+            void AddsTwoAndThree()
+            {
+                List<DataParameter> outputs = Data.ExecuteStoredProcedure("AddNumbers",
+                    new DataParameter("a", 2), new DataParameter("b", 3), new DataParameter("total", null, DataParameter.ParamDirection.Output));
+                Assert.Equal(5, Convert.ToInt32(Assert.Single(outputs).Value));
+            }
+            AddsTwoAndThree();
 
             List<Person> reds = Data.GetListUsingStoredProcedure<Person>("PeopleByTeam", new DataParameter("team", 1L));
             Assert.Equal(new[] { "Ada", "Grace" }, reds.Select(p => p.Name));
@@ -58,8 +62,7 @@ namespace welrobex.Common.Data.Tests
             {
                 for (int call = 0; call < 3; call++)
                 {
-                    Assert.Equal(5, Convert.ToInt32(Assert.Single(Data.ExecuteStoredProcedure("AddNumbers",
-                        new DataParameter("a", 2), new DataParameter("b", 3), new DataParameter("total", null, DataParameter.ParamDirection.Output))).Value));
+                    AddsTwoAndThree();
                 }
                 Assert.Contains("Used:000", Data.PoolStatus);
             }
