@@ -1523,7 +1523,7 @@ namespace welrobex.Common.Data
             var member = new List<string>();
             member.Add(memberName);
 
-            var updateFieldName = GetTableSelects(GetMembers(type, member), tableName);
+            var updateFieldName = GetTableSelects(GetMembers(type, member), tableName).Replace(GetFieldName(tableName) + ".", string.Empty);
 
             // The SET target is the single column mapped to memberName. The value is bound through
             // updateTo's name, and updateTo is appended to the parameters only after the WHERE

@@ -10,7 +10,7 @@ namespace welrobex.Common.Data.Tests
     public class WriteTests : SQLiteDatabase
     {
         [Fact]
-        public void Insert_ReturnsTheKey_Update_ChangesTheRow_AndSaveFallsBackToUpdate()
+        public void Insert_ReturnsTheKey_UpdateAndUpdateObjectMember_ChangeTheRow_AndSaveFallsBackToUpdate()
         {
             var person = new Person { Name = "Edsger", TeamId = 2 };
             KeyFieldProperty key = Assert.Single(Data.InsertObject(objectToSave: person));
@@ -21,6 +21,9 @@ namespace welrobex.Common.Data.Tests
             person.Name = "Edsger D";
             Data.UpdateObject(person);
             Assert.Equal("Edsger D", Data.GetObject<Person>(5).Name);
+
+            Assert.Equal(1, Data.UpdateObjectMember<Person>(new DataParameter("NewName", "Grace H"), memberName: "Name", parameters: new DataParameter("Id", 3L)));
+            Assert.Equal(new[] { "Ada", "Alan", "Grace H", "Linus", "Edsger D" }, Data.GetObjectList<Person>().Select(p => p.Name));
 
             Data.SaveObject(new Setting { Code = "mode", Value = "a" });
             Data.SaveObject(new Setting { Code = "mode", Value = "b" });
