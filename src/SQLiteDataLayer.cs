@@ -59,12 +59,11 @@ namespace welrobex.Common.Data
         }
 
         /// <summary>
-        /// SQLite has no CONCAT here, so the parts are only comma-joined; the caller must supply
-        /// the joining syntax. An empty array gives an empty string.
+        /// The parts are joined with SQLite's || operator. An empty array gives an empty string.
         /// </summary>
         public override string ConCat(params string[] ConCatUs)
         {
-            string retVal = string.Join(", ", ConCatUs);
+            string retVal = string.Join(" || ", ConCatUs);
 
             return retVal;
         }

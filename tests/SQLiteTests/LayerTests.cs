@@ -121,7 +121,8 @@ namespace welrobex.Common.Data.Tests
 
             Assert.Equal("a + b + c", tsql.ConCat("a", "b", "c"));
             Assert.Equal("CONCAT(a, b, c)", mysql.ConCat("a", "b", "c"));
-            Assert.Equal("a, b, c", sqlite.ConCat("a", "b", "c"));
+            Assert.Equal("a || b || c", sqlite.ConCat("a", "b", "c"));
+            Assert.Equal("Ada!", Assert.Single(Data.GetUsingRawQuery<ContextRow>("SELECT " + sqlite.ConCat("Name", "'!'") + " AS Name FROM Person WHERE Id = 1")).Name);
 
             foreach (MainDataLayer layer in new[] { tsql, mysql, sqlite })
             {
