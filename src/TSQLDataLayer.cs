@@ -56,9 +56,9 @@ namespace welrobex.Common.Data
         {
             get
             {
-                // @@IDENTITY returns the last identity generated on the connection in any scope,
-                // so an insert trigger can change the value returned.
-                return "SELECT @@IDENTITY;";
+                // SCOPE_IDENTITY returns the identity generated in this batch's own scope, so an
+                // insert trigger's identity does not change the value returned.
+                return "SELECT SCOPE_IDENTITY();";
             }
         }
 
