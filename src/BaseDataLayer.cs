@@ -232,8 +232,8 @@ namespace welrobex.Common.Data
 
             if (connection == null)
             {
-                // GetConection returns null when the pool has no free connection, so the reader
-                // call below then receives a null connection.
+                // GetConection returns null when the pool has no free connection, so the first
+                // read fails and the retry below fetches a replacement.
                 connection = GetConection("BDL:GetObjectListFromSQL");
                 mustDisposeConnection = true;
             }
@@ -278,9 +278,11 @@ namespace welrobex.Common.Data
                         if (mustDisposeConnection && connectionAttemptsMade < DataProvider.Get.connectionAttempts)
                         {
                             connectionAttemptsMade++;
+                            // Rows read before the failure are read again on the replacement.
+                            objects.Clear();
                             // The failed connection is disposed before its replacement is fetched,
                             // so this method holds only one connection at a time.
-                            connection.Dispose();
+                            connection?.Dispose();
                             // The replacement connection comes from DataLayer.GetDataLayer, not
                             // from this instance's pool. The finally block still disposes it,
                             // because mustDisposeConnection stays true.
@@ -300,7 +302,7 @@ namespace welrobex.Common.Data
                 // Only a connection obtained inside this method is disposed here. A connection
                 // passed in by the caller stays open for the caller to use and release.
                 if (mustDisposeConnection)
-                    connection.Dispose();
+                    connection?.Dispose();
             }
             return objects;
         }

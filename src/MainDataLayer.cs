@@ -171,6 +171,7 @@ namespace welrobex.Common.Data
                         WELROBEXLogging.WELROBEXLog.Exception("Execution failed", MethodBase.GetCurrentMethod().Name, e);
                         if (retryCount >= DataProvider.Get.connectionAttempts) throw;
                         retryCount++;
+                        workingResults.Clear();
                     }
             }
             return workingResults;
@@ -250,7 +251,8 @@ namespace welrobex.Common.Data
                         WELROBEXLogging.WELROBEXLog.Exception("Execution failed", MethodBase.GetCurrentMethod().Name, e);
                         if (!isMyConnection || retryCount >= DataProvider.Get.connectionAttempts) throw;
                         retryCount++;
-                        connection.Dispose();
+                        workingResults.Clear();
+                        connection?.Dispose();
                         connection = DataLayer.GetDataLayer.GetConnection("BDP:GetObjectListFromSQL" + retryCount);
                     }
                 }
@@ -264,7 +266,7 @@ namespace welrobex.Common.Data
                 // Only a connection opened by this method is disposed; a connection supplied by
                 // the caller stays open for the caller.
                 if (isMyConnection)
-                    connection.Dispose();
+                    connection?.Dispose();
             }
             return workingResults;
         }
@@ -852,7 +854,8 @@ namespace welrobex.Common.Data
                         WELROBEXLogging.WELROBEXLog.Exception("Execution failed", MethodBase.GetCurrentMethod().Name, e);
                         if (!isMyConnection || retryCount >= DataProvider.Get.connectionAttempts) throw;
                         retryCount++;
-                        connection.Dispose();
+                        result.Clear();
+                        connection?.Dispose();
                         connection = DataLayer.GetDataLayer.GetConnection("BDP:GetValue" + retryCount);
                     }
                 }
@@ -864,7 +867,7 @@ namespace welrobex.Common.Data
             finally
             {
                 if (isMyConnection)
-                    connection.Dispose();
+                    connection?.Dispose();
             }
             return result;
         }
@@ -945,7 +948,8 @@ namespace welrobex.Common.Data
                         WELROBEXLogging.WELROBEXLog.Exception("Execution failed", MethodBase.GetCurrentMethod().Name, e);
                         if (!isMyConnection || retryCount >= DataProvider.Get.connectionAttempts) throw;
                         retryCount++;
-                        connection.Dispose();
+                        result.Clear();
+                        connection?.Dispose();
                         connection = DataLayer.GetDataLayer.GetConnection("BDP:GetValue" + retryCount);
                     }
                 }
@@ -957,7 +961,7 @@ namespace welrobex.Common.Data
             finally
             {
                 if (isMyConnection)
-                    connection.Dispose();
+                    connection?.Dispose();
             }
             return result;
         }
@@ -2151,7 +2155,8 @@ namespace welrobex.Common.Data
                             {
                                 // When the type has no cache entry, a new cache object is created
                                 // for this member and registered, together with the key member
-                                // name if the member carries a unique key attribute.
+                                // name if the member carries a unique key attribute. The type's
+                                // later members are added to this entry.
                                 if (tableName != null)
                                 {
                                     var dr = new ReflectionCacheObject();
@@ -2171,6 +2176,7 @@ namespace welrobex.Common.Data
                                         dr.PKName = member.Name;
                                     }
                                     ReflectionCache.ReflectionTables.Add(dr);
+                                    objectFields = dr;
                                 }
                             }
                         }
@@ -2704,12 +2710,12 @@ namespace welrobex.Common.Data
                     WELROBEXLogging.WELROBEXLog.Exception("Execution failed", MethodBase.GetCurrentMethod().Name, x);
                     if (retryCount >= DataProvider.Get.connectionAttempts) throw;
                     retryCount++;
-                    cs.Dispose();
+                    cs?.Dispose();
                     cs = DataLayer.GetDataLayer.GetConnection("BDP:GetListUsingStoredProcedure" + retryCount);                   
                 }
                 finally
                 {
-                    cs.Dispose();
+                    cs?.Dispose();
                 }
             }
             // When no row was read, dbObject is still a plain object, the cast fails, and
@@ -2759,6 +2765,7 @@ namespace welrobex.Common.Data
                         WELROBEXLogging.WELROBEXLog.Exception("Execution failed", MethodBase.GetCurrentMethod().Name, x);
                         if (retryCount >= DataProvider.Get.connectionAttempts) throw;
                         retryCount++;
+                        workingResults.Clear();
                     }
             }
             return workingResults;
@@ -2769,7 +2776,7 @@ namespace welrobex.Common.Data
         /// </summary>
         /// <param name="procedureName">Name of the stored procedure to execute</param>
         /// <param name="parameters">Parameters to send to the stored procedure</param>
-        /// <returns>Output parameters from the stored procedure (if adv mode), or null (if simple mode)</returns>
+        /// <returns>Output parameters from the stored procedure</returns>
         public List<DataParameter> ExecuteStoredProcedure(string procedureName, params DataParameter[] parameters)
         {
             GuardSQLiteUnsupportedMethod();
@@ -2782,7 +2789,7 @@ namespace welrobex.Common.Data
             {
                 // An SqlDateTime overflow is rethrown with the name of the last DateTime parameter
                 // whose year is 1 or earlier, or 9999 or later, to point at the offending value.
-                // Other exceptions are swallowed, and the method returns null.
+                // Other exceptions are rethrown as they are.
                 if (e.Message.Contains("SqlDateTime overflow"))
                 {
                     DataParameter bogusDateParameter = null;
@@ -2805,12 +2812,12 @@ namespace welrobex.Common.Data
                     }
                     throw new Exception("Invalid DateTime (" + bogusParamName + ") passed to stored procedure");
                 }
+                throw;
             }
             finally
             {
-                cs.Dispose();
+                cs?.Dispose();
             }
-            return null;           
         }
         #endregion
     }

@@ -55,6 +55,7 @@ namespace welrobex.Common.Data.Tests
             Assert.Equal(new[] { "Ada", "Grace" }, reds.Select(p => p.Name));
 
             Assert.Equal("Alan", Data.GetUsingStoredProcedure<Person>("PeopleByTeam", new DataParameter("team", 2L)).Name);
+            Assert.ThrowsAny<Exception>(() => Data.ExecuteStoredProcedure("NoSuchProcedure"));
 
             string connectionString = ConfigurationManager.ConnectionStrings["databaseConnection"].ConnectionString;
             DataLayer.ConnectionDetails = new ConnectionDetails(connectionString, DataBaseType.MySql, 2, 1, 2, 2, 10, 60, true);
@@ -112,6 +113,14 @@ namespace welrobex.Common.Data.Tests
             Assert.Equal(5, old.GetCount<Person>(null, null));
 
             Assert.Equal("CONCAT('*', Name, '*')", old.ConCat("'*'", "Name", "'*'"));
+
+            // With its one pooled connection held, a read retries on a connection of its own.
+            string connectionString = ConfigurationManager.ConnectionStrings["databaseConnection"].ConnectionString;
+            var pooled = new BaseDataLayer(new ConnectionDetails(connectionString, DataBaseType.MySql, 1, 1, 1, 1, 10, 60, true));
+            using (ConnectionShuttle held = pooled.GetConection("held"))
+            {
+                Assert.Equal(5, pooled.GetObjectList<Person>().Count);
+            }
         }
     }
 }
