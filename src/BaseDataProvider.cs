@@ -600,12 +600,13 @@ namespace welrobex.Common.Data
                 WELROBEXLog.Exception("Execution failed", MethodInfo.GetCurrentMethod().Name, ex);
                 throw;
             }
-
-            // An exception skips this disposal, so an owned connection is only disposed on
-            // success.
-            if (usingDifferentConnection)
+            finally
             {
-                connection.Dispose();
+                // An owned connection is disposed whether or not the command failed.
+                if (usingDifferentConnection)
+                {
+                    connection.Dispose();
+                }
             }
             return rowsAffected;
         }

@@ -111,9 +111,14 @@ namespace welrobex.Common.Data
         
         public void ReturnAllConnections()
         {
-            // The list is copied first, because ReturnConnection removes items from
-            // usingConnections during the loop.
-            foreach (PoolConnection connection in usingConnections.ToList())
+            // The list is copied first, under the set's lock, because ReturnConnection removes
+            // items from usingConnections during the loop.
+            List<PoolConnection> connections;
+            lock (usingConnections)
+            {
+                connections = usingConnections.ToList();
+            }
+            foreach (PoolConnection connection in connections)
             {
                 this.ReturnConnection(connection);
             }
@@ -145,7 +150,12 @@ namespace welrobex.Common.Data
         public string[] ReadOut()
         {
             List<string> text = new List<string>();
-            List<PoolConnection> tempPool = pool.ToList();
+            List<PoolConnection> tempPool;
+            // The pool set is changed under the freeConnections lock, so it is copied under it.
+            lock (freeConnections)
+            {
+                tempPool = pool.ToList();
+            }
             foreach (PoolConnection connection in tempPool)
             {
                 text.Add(string.Format("Connection: {0}, Curently: {1}, LastUse: {2}, Connection Ref: {3}", connection.State.ToString(), usingConnections.Contains(connection) ? "Using" : "Free ", connection.LastUse, connection.Reference));

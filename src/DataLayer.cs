@@ -18,13 +18,15 @@ namespace welrobex.Common.Data
         {
             get
             {
-                // This lazy creation is not locked, so concurrent first calls can each build an
-                // instance.
-                if(_oldInstance == null)
+                // The lazy creation is locked, so concurrent first calls share one instance.
+                lock (syncRoot)
                 {
-                    _oldInstance = new BaseDataLayer(null);
+                    if(_oldInstance == null)
+                    {
+                        _oldInstance = new BaseDataLayer(null);
+                    }
+                    return _oldInstance;
                 }
-                return _oldInstance;
             }
         }
 
@@ -68,36 +70,39 @@ namespace welrobex.Common.Data
         {
             get
             {
-                // Read once, since the getter clears the stored value.
-                IConnectionDetails connectionDetails = ConnectionDetails;
-                // Setting ConnectionDetails replaces the shared instance for all later callers,
-                // not just the next one.
-                if(_instance != null && connectionDetails == null)
+                lock (syncRoot)
                 {
-                    //We have an existing instance so return this
-                    return _instance;
-                }
-                else
-                {
-                    //We need to create a new instance which will be based on the existing connection details or we'll create a default detais object instance
-                    //Either way we'll use these details as the datalayers connection details
-                    switch((connectionDetails != null ? connectionDetails.DatabaseType.ToString().ToUpper() : (ConfigurationManager.AppSettings[@"DatabaseType"] ?? "").ToUpper()))
+                    // Read once, since the getter clears the stored value.
+                    IConnectionDetails connectionDetails = ConnectionDetails;
+                    // Setting ConnectionDetails replaces the shared instance for all later callers,
+                    // not just the next one.
+                    if(_instance != null && connectionDetails == null)
                     {
-                        case (@"MYSQL"):
-                            _instance = new MySQLDataLayer(connectionDetails);
-                            break;
-                        case (@"TSQL"):
-                            _instance = new TSQLDataLayer(connectionDetails);
-                            break;
-                        case (@"SQLITE"):
-                            _instance = new SQLiteDataLayer(connectionDetails);
-                            break;
-                        default:
-                            // Default to TSql
-                            _instance = new TSQLDataLayer(connectionDetails);
-                            break;
+                        //We have an existing instance so return this
+                        return _instance;
                     }
-                    return _instance;
+                    else
+                    {
+                        //We need to create a new instance which will be based on the existing connection details or we'll create a default detais object instance
+                        //Either way we'll use these details as the datalayers connection details
+                        switch((connectionDetails != null ? connectionDetails.DatabaseType.ToString().ToUpper() : (ConfigurationManager.AppSettings[@"DatabaseType"] ?? "").ToUpper()))
+                        {
+                            case (@"MYSQL"):
+                                _instance = new MySQLDataLayer(connectionDetails);
+                                break;
+                            case (@"TSQL"):
+                                _instance = new TSQLDataLayer(connectionDetails);
+                                break;
+                            case (@"SQLITE"):
+                                _instance = new SQLiteDataLayer(connectionDetails);
+                                break;
+                            default:
+                                // Default to TSql
+                                _instance = new TSQLDataLayer(connectionDetails);
+                                break;
+                        }
+                        return _instance;
+                    }
                 }
             }
         }

@@ -70,9 +70,9 @@ namespace welrobex.Common.Data
                 //Get the connection string from the config file
                 connectionString = getConnectionStringFromKey("databaseConnection");
             }
-            // The fallback returns an empty string, not null, for a missing entry, so this check
-            // does not catch a missing key.
-            if (connectionString != null)
+            // The fallback returns an empty string, not null, for a missing entry, so an empty
+            // string counts as missing.
+            if (!string.IsNullOrEmpty(connectionString))
             {
                 try
                 {

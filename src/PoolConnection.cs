@@ -30,8 +30,8 @@ namespace welrobex.Common.Data
         }
         /// <summary>
         /// Reading this property counts as a use and updates LastUse. It reconnects a broken
-        /// connection and opens a closed one. Anything that is still not Open, such as a Broken
-        /// connection after Refresh, throws ConnectionUseException.
+        /// connection and opens a closed one. Anything that is still not Open throws
+        /// ConnectionUseException.
         /// </summary>
         public IDbConnection Connection
         {
@@ -47,6 +47,8 @@ namespace welrobex.Common.Data
                 {
                     case ConnectionState.Broken:
                         Refresh();
+                        if (connection.State == ConnectionState.Closed)
+                            connection.Open();
                         break;
                     case ConnectionState.Closed:
                         connection.Open();

@@ -63,7 +63,7 @@ namespace welrobex.Common.Data
                 connectionString = getConnectionStringFromKey("databaseConnection");
             }
 
-            if (connectionString != null)
+            if (!string.IsNullOrEmpty(connectionString))
             {
                 try
                 {
