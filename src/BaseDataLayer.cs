@@ -72,9 +72,7 @@ namespace welrobex.Common.Data
             {
                 // A separator is added after every item but the last. For example,
                 // ConCat("a", "' '", "b") gives "CONCAT(a, ' ', b)".
-                string conCatList = string.Join(", ", ConCatUs);
-
-                return string.Format("CONCAT({0})", conCatList);
+                return string.Format("CONCAT({0})", string.Join(", ", ConCatUs));
             }
         #endregion
 
@@ -2409,7 +2407,7 @@ namespace welrobex.Common.Data
 
             // Only properties and fields pass this filter, so the check inside the loop is always
             // true.
-            foreach (MemberInfo member in objectMembers.Where(anythingyoulike => (anythingyoulike.MemberType == MemberTypes.Property) || (anythingyoulike.MemberType == MemberTypes.Field)))
+            foreach (MemberInfo member in objectMembers.Where(x => (x.MemberType == MemberTypes.Property) || (x.MemberType == MemberTypes.Field)))
             {
                 if (member.MemberType == MemberTypes.Property || member.MemberType == MemberTypes.Field)
                 {

@@ -189,14 +189,12 @@ namespace welrobex.Common.Data
         public IDataReader GetReader(ConnectionShuttle connection, string SQLQuery, params DataParameter[] parameters)
         {
             WELROBEXLog.DataDebug("SQL: " + DateTime.Now.ToShortTimeString() + ": " + SQLQuery, "GetReader");
-            IDataReader returner = null;
             // Runs with no transaction, and the caller must close the reader and connection.
             IDbCommand cmd = GetCommand(SQLQuery, connection, null);
             AddParams(parameters, cmd);
             // Ten minute timeout, because reads here can be long running.
             cmd.CommandTimeout = 600;
-            returner = cmd.ExecuteReader();
-            return returner;
+            return cmd.ExecuteReader();
         }
 
         /// <summary>
@@ -487,9 +485,7 @@ namespace welrobex.Common.Data
             // the reader.
             IDbCommand cmd = GetStoredProcedureCommand(procedureName, connection, transaction);
             AddParams(parameters, cmd);
-            IDataReader returner = null;
-            returner = cmd.ExecuteReader();
-            return returner;
+            return cmd.ExecuteReader();
         }
 
         /// <summary>

@@ -2550,7 +2550,7 @@ namespace welrobex.Common.Data
         {
             string returnVal = "";
 
-            foreach (MemberInfo member in objectMembers.Where(anythingyoulike => anythingyoulike.MemberType == MemberTypes.Property || anythingyoulike.MemberType == MemberTypes.Field))
+            foreach (MemberInfo member in objectMembers.Where(x => x.MemberType == MemberTypes.Property || x.MemberType == MemberTypes.Field))
             {
                 if (member.MemberType == MemberTypes.Property || member.MemberType == MemberTypes.Field)
                 {

@@ -58,9 +58,7 @@ namespace welrobex.Common.Data
         /// </summary>
         public override string ConCat(params string[] ConCatUs)
         {
-            string test = string.Join(", ", ConCatUs);
-
-            return string.Format("CONCAT({0})", test);
+            return string.Format("CONCAT({0})", string.Join(", ", ConCatUs));
         }
 
         /// <summary>

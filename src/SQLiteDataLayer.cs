@@ -63,9 +63,7 @@ namespace welrobex.Common.Data
         /// </summary>
         public override string ConCat(params string[] ConCatUs)
         {
-            string retVal = string.Join(" || ", ConCatUs);
-
-            return retVal;
+            return string.Join(" || ", ConCatUs);
         }
 
         public override string ContextSQL(object param)
