@@ -111,8 +111,7 @@ namespace welrobex.Common.Data
         {
             // A connection or transaction of another provider's type becomes null through the as
             // cast.
-            MySqlCommand SqlComm = new MySqlCommand(statement, connection.Connection as MySqlConnection, transaction as MySqlTransaction);
-            return SqlComm;
+            return new MySqlCommand(statement, connection.Connection as MySqlConnection, transaction as MySqlTransaction);
         }
 
         /// <summary>

@@ -109,8 +109,7 @@ namespace welrobex.Common.Data
         {
             // A connection or transaction of another provider's type becomes null through the as
             // cast.
-            SQLiteCommand SqlComm = new SQLiteCommand(statement, connection.Connection as SQLiteConnection, transaction as SQLiteTransaction);
-            return SqlComm;
+            return new SQLiteCommand(statement, connection.Connection as SQLiteConnection, transaction as SQLiteTransaction);
         }
 
         /// <summary>
