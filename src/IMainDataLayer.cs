@@ -10,7 +10,7 @@ namespace welrobex.Common.Data
     /// implementation supply its own. A null tableName means the mapped table, and criteria is a
     /// SQL fragment bound by the DataParameter values.
     /// </summary>
-    public partial interface IMainDataLayer
+    public interface IMainDataLayer
     {
         int PoolFreeSize { get; }
         bool PoolIsHealthy { get; }
