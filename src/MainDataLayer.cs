@@ -2710,8 +2710,6 @@ namespace welrobex.Common.Data
                     WELROBEXLogging.WELROBEXLog.Exception("Execution failed", MethodBase.GetCurrentMethod().Name, x);
                     if (retryCount >= DataProvider.Get.connectionAttempts) throw;
                     retryCount++;
-                    cs?.Dispose();
-                    cs = DataLayer.GetDataLayer.GetConnection("BDP:GetListUsingStoredProcedure" + retryCount);                   
                 }
                 finally
                 {
